@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace LearnAzure204.Controls
+{
+    public class CustomFrame : Frame
+    {
+    }
+}
