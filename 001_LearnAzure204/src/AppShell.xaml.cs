@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace LearnAzure204
 {
-    [XamlFilePath("AppShell.xaml")]
     public partial class AppShell : Shell
     {
         private static bool _isShellCreated = false;

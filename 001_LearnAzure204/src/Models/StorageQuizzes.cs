@@ -1,7 +1,6 @@
 using LearnAzure204.APIClient;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using LearnAzure204.Helpers;
 
 namespace LearnAzure204.Models {
   public static class StorageQuizzes

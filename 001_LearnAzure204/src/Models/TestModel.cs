@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Rg.Plugins.Popup.Pages;
-using LearnAzure204.Helpers;
 using LearnAzure204.Views;
 using Xamarin.Forms.Xaml;
 using LearnAzure204.ViewModels;

@@ -1,7 +1,5 @@
 using System;
-using LearnAzure204.Managers;
 using LearnAzure204.Services;
-using LearnAzure204.Utilities;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

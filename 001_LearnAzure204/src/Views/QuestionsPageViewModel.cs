@@ -5,7 +5,6 @@ using LearnAzure204.Models;
 using Xamarin.Forms;
 using LearnAzure204.ViewModels;
 using Microsoft.AppCenter.Analytics;
-using LearnAzure204.Utility;
 using LearnAzure204.Services;
 
 namespace LearnAzure204.Views

@@ -1,4 +1,3 @@
-using ChromelessBrowser;
 using LearnAzure204.Models;
 using LearnAzure204.Services;
 using LearnAzure204.ViewModels;

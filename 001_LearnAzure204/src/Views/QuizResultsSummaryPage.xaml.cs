@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LearnAzure204.APIClient.Models;
 using LearnAzure204.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

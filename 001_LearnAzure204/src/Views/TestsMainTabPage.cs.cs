@@ -1,8 +1,5 @@
 using Xamarin.Forms;
-using LearnAzure204.Custom;
 using LearnAzure204.Models;
-using LearnAzure204.Popups;
-using LearnAzure204.Statics;
 using System.Linq;
 using System.Collections.ObjectModel;
 using Xamarin.Essentials;

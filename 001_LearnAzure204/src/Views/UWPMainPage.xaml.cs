@@ -1,6 +1,4 @@
 using LearnAzure204.ViewModels;
-using LearnAzure204.Views.Dummy;
-using LearnAzure204.Views.Graphing;
 using LearnAzure204.Views.Startup;
 using System;
 using System.ComponentModel;

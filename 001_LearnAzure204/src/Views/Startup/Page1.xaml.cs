@@ -1,4 +1,3 @@
-using LearnAzure204.Views.Graphing;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

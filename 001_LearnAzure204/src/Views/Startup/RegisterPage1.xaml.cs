@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace LearnAzure204.Views.Startup
 {
-    [XamlFilePath("Views\\Startup\\NotUsed\\RegisterPage1.xaml")]
     public partial class RegisterPage1 : ContentPage
     {
         /// <summary>
