@@ -94,7 +94,7 @@ namespace LearnAzure204
         {
             // The file name is fixed once here, so every crash attachment this session carries the
             // start time, not the crash time.
-            var fileName = userId + "_" + DateTime.Now.ToString("yyyy-MM-dd HH_mm_ss.log");
+            var fileName = userId + "_" + DateTime.Now.ToString("yyyy-MM-dd HH_mm_ss") + ".log";
 
             // Each crash report attaches the logger output, requested with a size argument of
             // 1048576 (1 MiB if it counts bytes).
@@ -198,7 +198,7 @@ namespace LearnAzure204
         {
             // Feedback is sent as a tracked error so the log attachment can go with it; the
             // analytics event follows.
-            var fileName = _userId + "_" + DateTime.Now.ToString("yyyy-MM-dd HH_mm_ss.log");
+            var fileName = _userId + "_" + DateTime.Now.ToString("yyyy-MM-dd HH_mm_ss") + ".log";
 
             var attachments = new[]
                 { ErrorAttachmentLog.AttachmentWithText(Services.Logger.GetLogs(1048576), fileName) };

@@ -124,7 +124,7 @@ namespace LearnAzure204.Models
                 }
                 else
                 {
-                    Me.Map(user, (value, name) => MainRepository.LocalUserProfile.IsLocalField(name));
+                    Me.Map(user, (value, name) => !MainRepository.LocalUserProfile.IsLocalField(name));
                     if(!string.IsNullOrWhiteSpace(user.categories))
                     {
                         Me.categories = user.categories;

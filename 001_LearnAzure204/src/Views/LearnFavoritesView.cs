@@ -53,7 +53,7 @@ namespace LearnAzure204.Views
             var favoriteItem = (sender as BindableObject).BindingContext as ContentBase;
 
             // 반영을 위해 즐겨찾기 항목 전파 및 디비에 저장
-            await MarkFavorite(favoriteItem, item => { return; });
+            await MarkFavorite(favoriteItem, LearnStorage.RemoveFromFavorites);
 
             // 항목을 지우고 데이터 바인딩 다시
             int favIndex = Xamarin.Forms.Internals.EnumerableExtensions.IndexOf<ContentBase>(ViewModel.FavoriteCategories, favoriteItem);
@@ -81,7 +81,7 @@ namespace LearnAzure204.Views
                 {
                     // 카테고리 다시복구
                     ViewModel.FavoriteCategories.Insert(favIndex, favoriteItem as Category);
-                    await MarkFavorite(favoriteItem, item => { return; });
+                    await MarkFavorite(favoriteItem, LearnStorage.AddFavoriteItem);
                 }
             };
 

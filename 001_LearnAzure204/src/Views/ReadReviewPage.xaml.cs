@@ -159,7 +159,7 @@ namespace LearnAzure204.Views
 				}
 
 				ViewModel.IsDownloadButtonEnabled = false;
-				await SharedRoutines.DownloadReview(ViewModel.ReviewModel, (r) => { ViewModel.UpdateUI(); }, isWithAudio: false);
+				await SharedRoutines.DownloadReview(ViewModel.ReviewModel, (r) => { ViewModel.UpdateUI(); }, showMenu: false, isText: true);
 			}
 			catch (Exception ex)
 			{

@@ -45,8 +45,8 @@ namespace LearnAzure204.Views.Startup
 
             // Awaits an empty task before the save.
             await Task.Run(() => { });
-            Models.StorageUsers.FinishRegister(ViewModel.FirstName, ViewModel.LastName);
-
+            if (Models.StorageUsers.FinishRegister(ViewModel.FirstName, ViewModel.LastName))
+                AppShell.Goto<ChooseExamPage>();
         }
     }
 }

@@ -1,0 +1,56 @@
+// Stand-in for the Rg.Plugins.Popup package (not served here): only the members this app calls.
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Rg.Plugins.Popup.Pages;
+
+namespace Rg.Plugins.Popup.Services
+{
+    /// <summary>
+    /// The stack of open popups; the last one pushed is the one on top of the screen.
+    /// </summary>
+    public class PopupNavigation
+    {
+        public static PopupNavigation Instance { get; } = new PopupNavigation();
+
+        readonly List<PopupPage> _stack = new List<PopupPage>();
+
+        public IReadOnlyList<PopupPage> PopupStack => _stack;
+
+        public Task PushAsync(PopupPage page, bool animate = true)
+        {
+            if (page == null)
+                return Task.FromException(new ArgumentNullException(nameof(page)));
+
+            _stack.Add(page);
+            page.SendAppearing();
+            return Task.CompletedTask;
+        }
+
+        public Task PopAsync(bool animate = true)
+        {
+            if (_stack.Count == 0)
+                return Task.FromException(new InvalidOperationException("No popup is open."));
+
+            RemoveTop();
+            return Task.CompletedTask;
+        }
+
+        public Task PopAllAsync(bool animate = true)
+        {
+            if (_stack.Count == 0)
+                return Task.FromException(new InvalidOperationException("No popup is open."));
+
+            while (_stack.Count > 0)
+                RemoveTop();
+            return Task.CompletedTask;
+        }
+
+        void RemoveTop()
+        {
+            var page = _stack[_stack.Count - 1];
+            _stack.RemoveAt(_stack.Count - 1);
+            page.SendDisappearing();
+        }
+    }
+}
