@@ -1,6 +1,5 @@
 // Device stand-in: loads the app as a phone platform would and takes taps as typed lines (no phone exists here).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -44,7 +43,7 @@ namespace LearnAzure204.Device
                 "uwp" => XDevice.UWP,
                 _ => XDevice.Android,
             };
-            _main = new MainQueue(ex => Note("error: " + OneLine(ex.GetType().Name + ": " + ex.Message)));
+            _main = new MainQueue(ex => Note(Error(ex)));
         }
 
         /// <summary>Boots the app (once per process) and waits until it is idle.</summary>
@@ -53,7 +52,7 @@ namespace LearnAzure204.Device
             if (_current != null) return _current;
             var phone = new Phone();
             try { phone._main.Invoke(() => { phone.Start(); return 0; }); }
-            catch (Exception ex) { phone.Note("error: " + OneLine(ex.GetType().Name + ": " + ex.Message)); }
+            catch (Exception ex) { phone.Note(Error(ex)); }
             phone.Settle();
             return _current = phone;
         }
@@ -67,17 +66,17 @@ namespace LearnAzure204.Device
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, a) => { lock (_alerts) _alerts.Add(a); });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (_, a) => { lock (_alerts) _alerts.Add(a); });
 
-            // The OS permission: env LEARNAZURE204_NOTIFICATIONS "allowed" (already granted), "denied"
-            // (every request refused); by default not granted until the app asks, then granted.
-            var permission = (Environment.GetEnvironmentVariable("LEARNAZURE204_NOTIFICATIONS") ?? "").Trim().ToLowerInvariant();
-            _notificationsAllowed = permission == "allowed";
+            // The OS permission: not granted until the app asks for it, then granted.
             PlatformDelegates.CheckNotifications = () => _notificationsAllowed;
-            PlatformDelegates.AllowNotifications = () => _notificationsAllowed = _notificationsAllowed || permission != "denied";
+            PlatformDelegates.AllowNotifications = () => _notificationsAllowed = true;
 
             var app = new App();
             if (Application.Current == null) Application.Current = app;
             app.SendStart();
         }
+
+        /// <summary>Runs a function on the main thread (for tests that look at the app's state).</summary>
+        public T Invoke<T>(Func<T> func) => _main.Invoke(func);
 
         // ---- commands ----
 
@@ -89,7 +88,7 @@ namespace LearnAzure204.Device
             if (command.Length > 0)
             {
                 try { _main.Invoke(() => { Execute(command); return 0; }); }
-                catch (Exception ex) { Note("error: " + OneLine(ex.GetType().Name + ": " + ex.Message)); }
+                catch (Exception ex) { Note(Error(ex)); }
             }
             Settle();
             return Screen();
@@ -248,7 +247,7 @@ namespace LearnAzure204.Device
                 _main.WaitIdle(() => TopAlert() != null);
                 bool changed;
                 try { changed = _main.Invoke(Render); }
-                catch (Exception ex) { Note("error: " + OneLine(ex.GetType().Name + ": " + ex.Message)); changed = false; }
+                catch (Exception ex) { Note(Error(ex)); changed = false; }
                 if (!changed) break;
             }
         }
@@ -271,7 +270,7 @@ namespace LearnAzure204.Device
                 if (_pageShown != mainPage) _pageShown?.SendDisappearing();
                 _pageShown = page;
                 for (Element e = page; e is Page p && e != mainPage; e = e.Parent) p.IsPlatformEnabled = true;
-                page?.SendAppearing(); Console.Error.WriteLine("DBG appear " + page?.GetType().Name + " " + page?.GetHashCode());
+                page?.SendAppearing();
                 changed = true;
             }
 
@@ -322,13 +321,14 @@ namespace LearnAzure204.Device
                 var item = shell.CurrentItem;
                 var section = item?.CurrentItem;
                 if (section == null) return shell;
-                var sections = ((IShellItemController)item).GetItems();
-                if (tabs != null && sections.Count > 1 && Shell.GetTabBarIsVisible(shell))
-                    tabs.AddRange(sections.Select(s => (s.Title, (Element)s, s == section)));
                 var content = section.CurrentItem;
                 if (content == null) return shell;
                 var root = ((IShellContentController)content).GetOrCreateContent();
-                return section.Stack.Count > 1 ? section.Stack.Last() : root;
+                var presented = section.Stack.Count > 1 ? section.Stack.Last() : root;
+                var sections = ((IShellItemController)item).GetItems();
+                if (tabs != null && sections.Count > 1 && Shell.GetTabBarIsVisible(shell) && Shell.GetTabBarIsVisible(presented))
+                    tabs.AddRange(sections.Select(s => (s.Title, (Element)s, s == section)));
+                return presented;
             }
             if (page is TabbedPage tabbed && tabs != null)
                 tabs.AddRange(tabbed.Children.Select(c => (c.Title, (Element)c, c == tabbed.CurrentPage)));
@@ -354,7 +354,7 @@ namespace LearnAzure204.Device
             try { body = _main.Invoke(Body); }
             catch (Exception ex)
             {
-                body = "error: " + OneLine(ex.GetType().Name + ": " + ex.Message) + "\n---- screen: none ----";
+                body = Error(ex) + "\n---- screen: none ----";
             }
             string notes;
             lock (_notes)
@@ -542,6 +542,14 @@ namespace LearnAzure204.Device
 
         static string OneLine(string text) =>
             (text ?? "").Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' ');
+
+        /// <summary>One line: the exception, its message and the method that threw it.</summary>
+        static string Error(Exception ex)
+        {
+            while (ex is System.Reflection.TargetInvocationException && ex.InnerException != null) ex = ex.InnerException;
+            var site = ex.TargetSite == null ? "" : " (in " + ex.TargetSite.DeclaringType?.FullName + "." + ex.TargetSite.Name + ")";
+            return "error: " + OneLine(ex.GetType().Name + ": " + ex.Message + site);
+        }
 
         void Note(string line)
         {
