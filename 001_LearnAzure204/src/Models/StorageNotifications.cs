@@ -216,7 +216,7 @@ namespace LearnAzure204.Models
         // becomes "Read here". The + 3 covers the length of "/a>".
         var anchorStart = n.text.IndexOf("<a");
         var anchorEnd = n.text.IndexOf("/a>");
-        if (anchorStart > 0 && anchorEnd > 0)
+        if (anchorStart >= 0 && anchorEnd > 0)
         {
           var urlPart = n.text.Substring(anchorStart, anchorEnd - anchorStart + 3);
           n.text = n.text.Replace(urlPart, "here");
@@ -239,7 +239,7 @@ namespace LearnAzure204.Models
         var linkClose = n.text.IndexOf(']', linkOpen);
         var linkEnd = n.text.IndexOf("[/link]");
 
-        if (linkOpen > 0 && linkClose > 0 && linkEnd > 0)
+        if (linkOpen >= 0 && linkClose > 0 && linkEnd > 0)
         {
           var text = n.text.Substring(linkClose + 1, linkEnd - linkClose - 1);
           var url = n.text.Substring(linkOpen, linkEnd - linkOpen + 7);
