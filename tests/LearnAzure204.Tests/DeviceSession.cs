@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using LearnAzure204.ApiServer;
 using SQLite;
@@ -117,22 +115,6 @@ namespace LearnAzure204.Tests
             catch (IOException)
             {
             }
-        }
-
-        /// <summary>The backend stand-in on a free localhost port; each request it serves goes to the log.</summary>
-        public static BackendServer StartBackend(List<string> log = null)
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var server = new BackendServer("http://localhost:" + port + "/api/", Path.Combine(AppContext.BaseDirectory, "seed.json"));
-            server.Log = line =>
-            {
-                if (log != null) lock (log) log.Add(line);
-            };
-            server.Start();
-            return server;
         }
     }
 }

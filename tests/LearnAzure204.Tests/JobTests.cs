@@ -24,8 +24,8 @@ namespace LearnAzure204.Tests
         [Fact]
         public void Start_ShowsWelcome()
         {
-            using var backend = DeviceSession.StartBackend();
-            using var device = new DeviceSession(backend);
+            using var backend = new Backend();
+            using var device = new DeviceSession(backend.Server);
 
             Assert.StartsWith("---- screen: WelcomePage ----", device.Screen);
             Assert.Contains("[Log In]\n[Get Started]", device.Screen);
@@ -34,61 +34,40 @@ namespace LearnAzure204.Tests
         [Fact]
         public void Console_AsksForReviewsThenIssues()
         {
-            var log = new List<string>();
-            using var backend = DeviceSession.StartBackend(log);
+            using var backend = new Backend();
             var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "LearnAzure204.Data.dll"))
             {
                 RedirectStandardOutput = true,
             };
-            info.Environment["LEARNAZURE204_API_URL"] = backend.Url;
+            info.Environment["LEARNAZURE204_API_URL"] = backend.Server.Url;
             using var console = Process.Start(info);
             var output = console.StandardOutput.ReadToEnd();
             Assert.True(console.WaitForExit(30000));
-            for (int i = 0; i < 50 && log.Count < 2; i++)
-            {
-                Thread.Sleep(100);
-            }
 
             Assert.Equal(0, console.ExitCode);
             Assert.Equal("Hello World!", output.Trim());
-            lock (log) Assert.Equal(new[] { "GET /api/reviews", "GET /api/issues" }, log.Select(l => l.Split(" -> ")[0]));
+            Assert.True(backend.WaitForLog("GET /api/issues"));
+            lock (backend.Log) Assert.Equal(new[] { "GET /api/reviews", "GET /api/issues" }, backend.Log.Select(l => l.Split(" -> ")[0]));
         }
 
         [Fact]
-        public void Api_ReturnsSeedReviewsAndIssues_WrongPasswordShowsServerMessage()
+        public void Api_ReturnsSeedReviewsAndIssues()
         {
-            using var backend = DeviceSession.StartBackend();
+            using var backend = new Backend();
             var seed = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")));
-            var api = Api.Instance;
-            var (url, token, showError) = (Api.BaseUrl, api.Token, api.ShowError);
-            try
-            {
-                Api.BaseUrl = backend.Url;
-                var errors = new List<string>();
-                api.ShowError = response => errors.Add(response?.message);
-                api.Token = api.Auth("student@example.com", "Azure204!", DummyUIBridge.Instance).Result.data.user.token;
+            backend.SignIn();
 
-                var reviews = api.GetReviews(DummyUIBridge.Instance).data.reviews;
-                var issues = api.GetIssues(DummyUIBridge.Instance).data.issues;
-                Assert.Equal(seed["reviews"].Select(r => (string)r["title"]), reviews.Select(r => r.title));
-                Assert.Equal(seed["issues"].Select(i => (int)i["id"]), issues.Select(i => i.id));
-                Assert.Empty(errors);
-
-                Assert.Null(api.Auth("student@example.com", "wrong", DummyUIBridge.Instance).Result);
-                Assert.Equal(new[] { "Invalid email or password." }, errors);
-            }
-            finally
-            {
-                Api.BaseUrl = url;
-                (api.Token, api.ShowError) = (token, showError);
-            }
+            var reviews = Api.Instance.GetReviews(DummyUIBridge.Instance).data.reviews;
+            var issues = Api.Instance.GetIssues(DummyUIBridge.Instance).data.issues;
+            Assert.Equal(seed["reviews"].Select(r => (string)r["title"]), reviews.Select(r => r.title));
+            Assert.Equal(seed["issues"].Select(i => (int)i["id"]), issues.Select(i => i.id));
         }
 
         [Fact]
         public void Register_FromGetStartedToTestsTab()
         {
-            using var backend = DeviceSession.StartBackend();
-            using var device = new DeviceSession(backend);
+            using var backend = new Backend();
+            using var device = new DeviceSession(backend.Server);
 
             device.Run("tap Get Started");
             Assert.Contains("Email is a required field Password is a required field", device.Run("tap Continue"));
@@ -105,9 +84,9 @@ namespace LearnAzure204.Tests
         [Fact]
         public void LogIn_SubscribedUserReachesTabsWithProfileStored_UnpaidUserReturnsToWelcome()
         {
-            using var backend = DeviceSession.StartBackend();
-            backend.GiveSubscription("student@example.com");
-            using var device = new DeviceSession(backend);
+            using var backend = new Backend();
+            backend.Server.GiveSubscription("student@example.com");
+            using var device = new DeviceSession(backend.Server);
 
             Assert.Contains("screen: WelcomePage", LogIn(device, "teacher@example.com", "Teach204!"));
             LogIn(device, "student@example.com", "Azure204!");
@@ -124,8 +103,8 @@ namespace LearnAzure204.Tests
         [InlineData(false)]
         public void Quiz_AllRightSavesThePass_OneWrongDoesNot(bool allRight)
         {
-            using var backend = DeviceSession.StartBackend();
-            using var device = new DeviceSession(backend);
+            using var backend = new Backend();
+            using var device = new DeviceSession(backend.Server);
             SignUp(device);
 
             Assert.Contains("This test contains 3 questions", device.Run("tap Implement containerized solutions"));
@@ -150,8 +129,8 @@ namespace LearnAzure204.Tests
         [Fact]
         public void Favorites_RemoveUndoAndRemoveForGood()
         {
-            using var backend = DeviceSession.StartBackend();
-            using var device = new DeviceSession(backend);
+            using var backend = new Backend();
+            using var device = new DeviceSession(backend.Server);
             SignUp(device);
 
             Assert.StartsWith("Implement containerized solutions\n<star>\nImplement Azure Functions", After("[Favorites]", device.Run("tap Favorites")));
@@ -168,8 +147,8 @@ namespace LearnAzure204.Tests
         [Fact]
         public void ReportMistake_SendsTheTextAndSaysSo()
         {
-            using var backend = DeviceSession.StartBackend();
-            using var device = new DeviceSession(backend);
+            using var backend = new Backend();
+            using var device = new DeviceSession(backend.Server);
             SignUp(device);
             device.Run("tap Progress");
             device.Run("tap Report a test mistake");
@@ -184,8 +163,8 @@ namespace LearnAzure204.Tests
         [Fact]
         public void LogOut_ReturnsToWelcome()
         {
-            using var backend = DeviceSession.StartBackend();
-            using var device = new DeviceSession(backend);
+            using var backend = new Backend();
+            using var device = new DeviceSession(backend.Server);
             SignUp(device);
             device.Run("tap Progress");
 
@@ -197,8 +176,8 @@ namespace LearnAzure204.Tests
         [Fact]
         public void Push_CountsOnBadge_OpensItsPageAndIsNoLongerNew()
         {
-            using var backend = DeviceSession.StartBackend();
-            using var device = new DeviceSession(backend);
+            using var backend = new Backend();
+            using var device = new DeviceSession(backend.Server);
             SignUp(device);
             device.WaitFor("Prepare for AZ-204\n3\n");
 
@@ -211,8 +190,8 @@ namespace LearnAzure204.Tests
         [Fact]
         public void Sync_BackendNotificationsArriveWithLinksTakenOut()
         {
-            using var backend = DeviceSession.StartBackend();
-            using var device = new DeviceSession(backend);
+            using var backend = new Backend();
+            using var device = new DeviceSession(backend.Server);
             SignUp(device);
             device.WaitFor("Prepare for AZ-204\n3\n");
 

@@ -98,7 +98,10 @@ namespace LearnAzure204.Tests
     sealed class Backend : IDisposable
     {
         readonly IDisposable _api = RuleSupport.KeepApi();
-        readonly List<string> _log = new List<string>();
+        /// <summary>
+        /// Each request the server has served, as it logs it.
+        /// </summary>
+        public List<string> Log { get; } = new List<string>();
 
         public BackendServer Server { get; }
 
@@ -108,10 +111,10 @@ namespace LearnAzure204.Tests
             Server = new BackendServer(url, seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
             Server.Log = line =>
             {
-                lock (_log)
+                lock (Log)
                 {
-                    _log.Add(line);
-                    Monitor.PulseAll(_log);
+                    Log.Add(line);
+                    Monitor.PulseAll(Log);
                 }
             };
             Server.Start();
@@ -151,13 +154,13 @@ namespace LearnAzure204.Tests
         public bool WaitForLog(string start, int seconds = 10)
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
-            lock (_log)
+            lock (Log)
             {
-                while (!_log.Any(l => l.StartsWith(start)) && DateTime.UtcNow < end)
+                while (!Log.Any(l => l.StartsWith(start)) && DateTime.UtcNow < end)
                 {
-                    Monitor.Wait(_log, TimeSpan.FromMilliseconds(100));
+                    Monitor.Wait(Log, TimeSpan.FromMilliseconds(100));
                 }
-                return _log.Any(l => l.StartsWith(start));
+                return Log.Any(l => l.StartsWith(start));
             }
         }
 
