@@ -27,7 +27,7 @@ namespace LearnAzure204.Tests
         public string DataFolder { get; } = Directory.CreateTempSubdirectory("learnazure204-job-").FullName;
         public string Screen { get; private set; }
 
-        public DeviceSession(BackendServer backend)
+        public DeviceSession(BackendServer backend, string platform = "Android")
         {
             var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Device.dll"))
             {
@@ -37,7 +37,7 @@ namespace LearnAzure204.Tests
             };
             info.Environment["LEARNAZURE204_DATA"] = DataFolder;
             info.Environment["LEARNAZURE204_API_URL"] = backend.Url;
-            info.Environment["LEARNAZURE204_PLATFORM"] = "Android";
+            info.Environment["LEARNAZURE204_PLATFORM"] = platform;
             _process = Process.Start(info);
             _process.OutputDataReceived += (_, e) =>
             {

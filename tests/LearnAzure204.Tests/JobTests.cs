@@ -98,6 +98,20 @@ namespace LearnAzure204.Tests
             Assert.Matches("^[0-9a-f]{32}$", me.token);
         }
 
+        [Fact]
+        public void LogIn_OnIos_AsksForNotifications_AllowSendsTheProfile()
+        {
+            using var backend = new Backend();
+            backend.Server.GiveSubscription("student@example.com");
+            using var device = new DeviceSession(backend.Server, "iOS");
+
+            Assert.Contains("popup: EnableNotificationsPopup", LogIn(device, "student@example.com", "Azure204!"));
+            device.Run("tap Allow");
+
+            Assert.True(backend.WaitForLog("PUT /api/profile -> 200"));
+            device.WaitFor(Tabs);
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]

@@ -42,8 +42,16 @@ namespace LearnAzure204.APIClient
         public ApiResponse<ReviewsData> SearchPage(string text, int page) =>
             Call<ReviewsData>(HttpMethod.Get, $"reviews/search?text={Uri.EscapeDataString(text ?? "")}&page={page}", null, null).Result;
 
-        public Task<ApiResponse<UserData>> Auth(string email, string password, IUIBridge bridge) =>
-            Call<UserData>(HttpMethod.Post, "auth", new { email, password }, bridge);
+        /// <summary>
+        /// A successful sign-in keeps the user's token for the calls that follow.
+        /// </summary>
+        public async Task<ApiResponse<UserData>> Auth(string email, string password, IUIBridge bridge)
+        {
+            var response = await Call<UserData>(HttpMethod.Post, "auth", new { email, password }, bridge);
+            if (response?.data?.user?.token != null)
+                Token = response.data.user.token;
+            return response;
+        }
 
         public Task<ApiResponse<object>> UpdateReviewState(int reviewId, bool isFavorite, bool isTextDownloaded, bool isAudioDownloaded) =>
             Call<object>(HttpMethod.Post, $"reviews/{reviewId}/state",
