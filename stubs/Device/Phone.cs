@@ -162,20 +162,6 @@ namespace LearnAzure204.Device
                     .OrderBy(t => t.NumberOfTapsRequired == 1 ? 0 : 1).FirstOrDefault();
                 if (tap != null) return () => tap.SendTapped((View)e);
             }
-            switch (hit.Owner)
-            {
-                case SelectableItemsView selectable when selectable.SelectionMode == SelectionMode.Single:
-                    return () => selectable.SelectedItem = hit.Item;
-                case SelectableItemsView selectable when selectable.SelectionMode == SelectionMode.Multiple:
-                    return () => { if (!selectable.SelectedItems.Remove(hit.Item)) selectable.SelectedItems.Add(hit.Item); };
-                case ListView list:
-                    return () =>
-                    {
-                        var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-                        for (int i = 0; i < cells.Count; i++)
-                            if (cells[i].BindingContext == hit.Item) { list.NotifyRowTapped(i, cells[i]); return; }
-                    };
-            }
             return null;
         }
         void Type(string rest)
@@ -300,7 +286,7 @@ namespace LearnAzure204.Device
                     changed = true;
                 }
             }
-            foreach (var child in Children(element, out _)) changed |= RenderTree(child.View);
+            foreach (var child in Children(element, out _)) changed |= RenderTree(child);
             return changed;
         }
 
@@ -344,7 +330,6 @@ namespace LearnAzure204.Device
             public string Key, Line;
             public Element Element;
             public Element Owner;
-            public object Item;
         }
 
         /// <summary>The screen as lines: notes first, a separator naming what is shown, one element a line.</summary>
@@ -397,12 +382,12 @@ namespace LearnAzure204.Device
             if (popup != null)
             {
                 header = "popup: " + popup.GetType().Name;
-                Walk(popup, list, null, null);
+                Walk(popup, list, null);
                 return list;
             }
             var page = BasePage(out var kind, out var tabs);
             header = kind + ": " + (page?.GetType().Name ?? "none");
-            if (page != null) Walk(page, list, null, null);
+            if (page != null) Walk(page, list, null);
             if (tabs?.Count > 0)
                 list.Add(new Shown
                 {
@@ -413,7 +398,7 @@ namespace LearnAzure204.Device
             return list;
         }
 
-        void Walk(Element element, List<Shown> list, Element owner, object item)
+        void Walk(Element element, List<Shown> list, Element owner)
         {
             if (element is VisualElement ve && !ve.IsVisible) return;
             string key = null, line = null;
@@ -449,47 +434,29 @@ namespace LearnAzure204.Device
                     break;
             }
             if (!string.IsNullOrEmpty(line))
-                list.Add(new Shown { Key = key, Line = line, Element = element, Owner = owner, Item = item });
+                list.Add(new Shown { Key = key, Line = line, Element = element, Owner = owner });
             foreach (var child in Children(element, out var isItems))
-                Walk(child.View, list, isItems ? element : owner, isItems ? child.Item : item);
+                Walk(child, list, isItems ? element : owner);
         }
 
         /// <summary>Logical children in tree order; for item views the realised item views.</summary>
-        IEnumerable<(Element View, object Item)> Children(Element element, out bool isItems)
+        IEnumerable<Element> Children(Element element, out bool isItems)
         {
             isItems = false;
             switch (element)
             {
-                case ListView list:
-                    isItems = true;
-                    var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-                    var views = new List<(Element, object)>();
-                    for (int i = 0; i < cells.Count; i++)
-                    {
-                        var cell = cells[i];
-                        if (cell is ViewCell viewCell && viewCell.View != null) views.Add((viewCell.View, cell.BindingContext));
-                        else if (cell is TextCell textCell) views.Add((new Label { Text = textCell.Text, BindingContext = cell.BindingContext }, cell.BindingContext));
-                    }
-                    return views;
                 case ItemsView items:
                     isItems = true;
                     return Realise(items);
                 default:
-                    return ((IElementController)element).LogicalChildren.OfType<VisualElement>().Select(c => ((Element)c, (object)null)).ToList();
+                    return ((IElementController)element).LogicalChildren.OfType<VisualElement>().ToList();
             }
         }
 
         /// <summary>Creates (once) a view per item from the ItemTemplate, with the item as BindingContext.</summary>
-        List<(Element, object)> Realise(ItemsView items)
+        List<Element> Realise(ItemsView items)
         {
-            var result = new List<(Element, object)>();
-            var structured = items as StructuredItemsView;
-            void Extra(object extra)
-            {
-                if (extra is View view) result.Add((view, null));
-                else if (extra != null) result.Add((new Label { Text = extra.ToString() }, null));
-            }
-            Extra(structured?.Header);
+            var result = new List<Element>();
             var cache = _realised.GetValue(items, _ => new Dictionary<object, View>(new ItemComparer()));
             var current = (items.ItemsSource ?? Enumerable.Empty<object>()).Cast<object>().Where(i => i != null).ToList();
             foreach (var stale in cache.Keys.Except(current, new ItemComparer()).ToList())
@@ -511,10 +478,8 @@ namespace LearnAzure204.Device
                     cache[item] = view;
                     _realisedNew = true;
                 }
-                result.Add((view, item));
+                result.Add(view);
             }
-            if (current.Count == 0) Extra(items.EmptyView);
-            Extra(structured?.Footer);
             return result;
         }
 
