@@ -82,7 +82,7 @@ namespace LearnAzure204.Tests
         }
 
         [Fact]
-        public void LogIn_SubscribedUserReachesTabsWithProfileStored_UnpaidUserReturnsToWelcome()
+        public void LogIn_SubscribedUserReachesTabsWithProfileStored_AgainAfterLogOut_UnpaidUserReturnsToWelcome()
         {
             using var backend = new Backend();
             backend.Server.GiveSubscription("student@example.com");
@@ -96,6 +96,11 @@ namespace LearnAzure204.Tests
             var me = db.Table<LocalUserProfile>().Single(p => p.is_logged_in);
             Assert.Equal(("student@example.com", "Alex", "Student"), (me.email, me.first_name, me.last_name));
             Assert.Matches("^[0-9a-f]{32}$", me.token);
+
+            device.Run("tap Progress");
+            device.Run("tap Log Out");
+            LogIn(device, "student@example.com", "Azure204!");
+            Assert.DoesNotContain("popup:", device.WaitFor("Tabs: Tests | *Progress*"));
         }
 
         [Fact]

@@ -22,6 +22,9 @@ namespace LearnAzure204.Views
             var categories = LearnStorage.Categories;
             _passedText.Text = $"{categories.Count(c => c.IsTestPassed)} of {categories.Count} tests passed";
             BindableLayout.SetItemsSource(_categories, categories);
+
+            // A log-in after Log Out returns to this tab under the login's loading popup.
+            LoadingContentPopup.Hide();
         }
 
         void Category_Tapped(object sender, EventArgs e)
