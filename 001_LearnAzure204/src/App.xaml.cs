@@ -39,16 +39,18 @@ namespace LearnAzure204
             // here and reported after a page exists.
             InitDB();
             InitializeComponent();
-            // A page is shown before the database check because Error displays its alert through
-            // Current.MainPage.
+            // A page is shown before the database check because the fatal alert is displayed
+            // through MainPage.
             AppShell.Goto<WelcomePage>(null);
 
-            // On a failed database start the app shows the stored message and exits without wiring
-            // the API callbacks.
+            // On a failed database start the app shows the stored message, exits once it is
+            // dismissed (at once when there is no page) and wires no API callbacks.
             if (!_isDbInitialized)
             {
-                Error(_dbError, "Fatal Error", "OK");
-                System.Environment.Exit(0);
+                Logger.Error(_dbError, null);
+                (MainPage?.DisplayAlert("Fatal Error", _dbError, "OK") ?? Task.CompletedTask)
+                    .ContinueWith(t => System.Environment.Exit(0));
+                return;
             }
             
             InitApiEngine();

@@ -131,7 +131,9 @@ namespace LearnAzure204
                         await Shell.Current.GoToAsync(_backPath);
                     }
 
-                    // Cleared after one use, so a second Back in a row falls through to GotoMain.
+                    // The page returned to becomes the current one; the back path is cleared after
+                    // one use, so a second Back in a row falls through to GotoMain.
+                    _currentPath = _backPath;
                     _backPath = "";
                 }
                 else

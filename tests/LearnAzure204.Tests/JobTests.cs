@@ -79,6 +79,7 @@ namespace LearnAzure204.Tests
             using var db = device.Database();
             var me = db.Table<LocalUserProfile>().Single(p => p.email == "new@example.com");
             Assert.Equal(("Ada", "Lovelace", true), (me.first_name, me.last_name, me.is_logged_in));
+            Assert.NotEqual("Secret123!", me.password);
         }
 
         [Fact]
@@ -88,6 +89,13 @@ namespace LearnAzure204.Tests
             backend.Server.GiveSubscription("student@example.com");
             using var device = new DeviceSession(backend.Server);
 
+            // Back from the same page opened a second time still returns to the login.
+            device.Run("tap Log In");
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Contains("screen: WebPage", device.Run("tap Forgot Password?"));
+                Assert.Contains("screen: LoginPage", device.Run("tap Back"));
+            }
             Assert.Contains("screen: WelcomePage", LogIn(device, "teacher@example.com", "Teach204!"));
             LogIn(device, "student@example.com", "Azure204!");
 
@@ -161,6 +169,15 @@ namespace LearnAzure204.Tests
             Assert.StartsWith("Implement Azure Functions\n<star>", After("[Favorites]", device.Run("tap Close")));
             Assert.DoesNotContain("1.1", Favorites(device));
             Assert.Contains("1.2", Favorites(device));
+
+            device.Run("tap star");
+            Assert.StartsWith("ARTILCES\nAzure Container Registry\n<star>", After("[Favorites]", device.Run("tap Close")));
+            Assert.Contains("Documentation article was unfavorited", device.Run("tap star"));
+            Assert.StartsWith("ARTILCES\nAzure Container Registry\n<star>", After("[Favorites]", device.Run("tap Undo")));
+            Assert.Contains("1.1.1", Favorites(device));
+            device.Run("tap star");
+            Assert.StartsWith("ARTILCES\nAzure Container Instances\n<star>", After("[Favorites]", device.Run("tap Close")));
+            Assert.DoesNotContain("1.1.1", Favorites(device));
         }
 
         [Fact]
@@ -238,7 +255,7 @@ namespace LearnAzure204.Tests
 
         static string LogIn(DeviceSession device, string email, string password)
         {
-            device.Run("tap Log In");
+            if (!device.Screen.Contains("screen: LoginPage")) device.Run("tap Log In");
             device.Run("type Enter your email address " + email);
             device.Run("type Password " + password);
             return device.Run("tap Log In");

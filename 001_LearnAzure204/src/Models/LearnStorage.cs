@@ -64,7 +64,7 @@ namespace LearnAzure204.Models
             {
                 category_id = category.Id,
                 category_full_number = category.FullNumber,
-                passed_date = DateTime.Now.ToString("yyyyMMdd hhmmss")
+                passed_date = DateTime.Now.ToString("yyyyMMdd HHmmss")
             };
 
             MainRepository._DB.Insert(localTestPassed);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using LearnAzure204.APIClient;
 using LearnAzure204.DAL;
@@ -61,7 +62,7 @@ namespace LearnAzure204.Models
                 user = new MainRepository.LocalUserProfile
                 {
                     email = email,
-                    password = password,
+                    password = HashPassword(password),
                     first_name = "",
                     last_name = "",
                     categories = "",
@@ -77,6 +78,16 @@ namespace LearnAzure204.Models
                 App.Error(e.Message);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// A salted PBKDF2 hash ("salt:hash" in base64), so the password itself is never stored.
+        /// </summary>
+        private static string HashPassword(string password)
+        {
+            var salt = RandomNumberGenerator.GetBytes(16);
+            var hash = Rfc2898DeriveBytes.Pbkdf2(password, salt, 100000, HashAlgorithmName.SHA256, 32);
+            return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(hash);
         }
 
         public static bool FinishRegister(string firstName, string lastName)
@@ -197,6 +208,7 @@ namespace LearnAzure204.Models
                 {
                     return;
                 }
+                name = name.Trim();
                 string[] names = name.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 if (names.Length < 2)
                 {

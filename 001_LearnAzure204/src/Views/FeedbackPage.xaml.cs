@@ -47,9 +47,10 @@ namespace LearnAzure204.Views
                 AC.SendFeedaback(_editor.Text);
                 App.Alert("Report sent", "Thank you", "OK");
             }
-            catch
+            catch (Exception ex)
             {
-
+                Logger.Error(ex);
+                App.Error(ex.Message);
             }
         }
     }

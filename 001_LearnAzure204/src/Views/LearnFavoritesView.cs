@@ -57,12 +57,18 @@ namespace LearnAzure204.Views
 
             // 항목을 지우고 데이터 바인딩 다시
             int favIndex = Xamarin.Forms.Internals.EnumerableExtensions.IndexOf<ContentBase>(ViewModel.FavoriteCategories, favoriteItem);
-            // An item missing from FavoriteCategories, such as an article, gives -1, and the list
-            // is left unchanged.
+            int articleIndex = Xamarin.Forms.Internals.EnumerableExtensions.IndexOf<ContentBase>(ViewModel.FavoriteArticles, favoriteItem);
+            // A list that does not hold the item gives -1 and is left unchanged.
             if (favIndex >= 0)
             {
                 // 카테고리 삭제
                 ViewModel.FavoriteCategories.RemoveAt(favIndex);
+                favoriteItem.IsFavorite = false;
+            }
+            if (articleIndex >= 0)
+            {
+                ViewModel.FavoriteArticles.RemoveAt(articleIndex);
+                ViewModel.HasArticles = ViewModel.FavoriteArticles.Any();
                 favoriteItem.IsFavorite = false;
             }
 
@@ -75,12 +81,20 @@ namespace LearnAzure204.Views
             // 실행취소 코드
             ViewModel.UndoAction = async () =>
             {
-                // favIndex is captured here, so undo puts the category back at the position it was
-                // removed from; items not found in the list are not restored.
+                // The indexes are captured here, so undo puts the item back at the position it was
+                // removed from; items not found in either list are not restored.
                 if (favIndex >= 0)
                 {
                     // 카테고리 다시복구
                     ViewModel.FavoriteCategories.Insert(favIndex, favoriteItem as Category);
+                    favoriteItem.IsFavorite = true;
+                    await MarkFavorite(favoriteItem, LearnStorage.AddFavoriteItem);
+                }
+                if (articleIndex >= 0)
+                {
+                    ViewModel.FavoriteArticles.Insert(articleIndex, favoriteItem as Article);
+                    ViewModel.HasArticles = true;
+                    favoriteItem.IsFavorite = true;
                     await MarkFavorite(favoriteItem, LearnStorage.AddFavoriteItem);
                 }
             };

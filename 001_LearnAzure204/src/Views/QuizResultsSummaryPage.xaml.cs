@@ -123,9 +123,9 @@ namespace LearnAzure204.Views
                 IsCorrect = q.UserAnswer == q.CorrectAnswer,
                 QuestionNumberText = $"Question {q.Number}"
             }).ToList();
-            // Refreshes the score bindings after a rebuild. PassedHeaderImage and DateString are
-            // not refreshed here.
+            // Refreshes the score bindings after a rebuild. DateString is not refreshed here.
             OnPropertyChanged("IsQuizPassed");
+            OnPropertyChanged("PassedHeaderImage");
             OnPropertyChanged("PassedFirstSentence");
             OnPropertyChanged("CorrectPercents");
             OnPropertyChanged("CorrectPercentsString");

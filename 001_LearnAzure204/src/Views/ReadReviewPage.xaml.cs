@@ -132,7 +132,18 @@ namespace LearnAzure204.Views
 			// returns before the text is ready.
 			_ = Task.Run(() =>
 			{
-				RenderReview(reviewModel);
+				try
+				{
+					RenderReview(reviewModel);
+				}
+				catch (Exception ex)
+				{
+					Device.BeginInvokeOnMainThread(() =>
+					{
+						ViewModel.IsBusy = false;
+						App.Error("Unable to load review - " + ex.Message, "Error");
+					});
+				}
 			});
 
 			return true;
@@ -163,6 +174,7 @@ namespace LearnAzure204.Views
 			}
 			catch (Exception ex)
 			{
+				 ViewModel.IsDownloadButtonEnabled = true;
 				 App.Error("Unable to download review - " + ex.Message, "Error");
 			}
 		}

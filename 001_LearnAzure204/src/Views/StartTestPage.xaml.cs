@@ -59,8 +59,10 @@ namespace LearnAzure204.Views {
                     AppShell.Goto<QuestionsPage>("//main");
                 }
             } catch (Exception exception) {
-                // On failure the loading popup is hidden and the page stays open.
+                // On failure the loading popup is hidden, the error shown and the page stays open.
                 LoadingContentPopup.Hide();
+                Logger.Error(exception);
+                App.Error(exception.Message);
             }
         }
 

@@ -131,10 +131,12 @@ namespace LearnAzure204.Views.Startup
             {
                 try
                 {
-                    await LoadingContentPopup.Show("Loading...");
-                    
+                    // Disabled before the popup is awaited, so an unblock that runs meanwhile has
+                    // the last word.
                     IsBusy = true;
                     IsEnabled = false;
+
+                    await LoadingContentPopup.Show("Loading...");
                 }
                 catch (Exception ex)
                 {
