@@ -7,7 +7,8 @@ using Rg.Plugins.Popup.Pages;
 namespace Rg.Plugins.Popup.Services
 {
     /// <summary>
-    /// The stack of open popups; the last one pushed is the one on top of the screen.
+    /// The stack of open popups; the last one pushed is the one on top of the screen. The device
+    /// shows them and sends their Appearing and Disappearing, as a platform renderer does.
     /// </summary>
     public class PopupNavigation
     {
@@ -23,7 +24,6 @@ namespace Rg.Plugins.Popup.Services
                 return Task.FromException(new ArgumentNullException(nameof(page)));
 
             _stack.Add(page);
-            page.SendAppearing();
             return Task.CompletedTask;
         }
 
@@ -32,7 +32,7 @@ namespace Rg.Plugins.Popup.Services
             if (_stack.Count == 0)
                 return Task.FromException(new InvalidOperationException("No popup is open."));
 
-            RemoveTop();
+            _stack.RemoveAt(_stack.Count - 1);
             return Task.CompletedTask;
         }
 
@@ -41,16 +41,8 @@ namespace Rg.Plugins.Popup.Services
             if (_stack.Count == 0)
                 return Task.FromException(new InvalidOperationException("No popup is open."));
 
-            while (_stack.Count > 0)
-                RemoveTop();
+            _stack.Clear();
             return Task.CompletedTask;
-        }
-
-        void RemoveTop()
-        {
-            var page = _stack[_stack.Count - 1];
-            _stack.RemoveAt(_stack.Count - 1);
-            page.SendDisappearing();
         }
     }
 }

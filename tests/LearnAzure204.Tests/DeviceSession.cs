@@ -86,7 +86,7 @@ namespace LearnAzure204.Tests
                     throw new InvalidOperationException("The device stopped answering:\n" + string.Join("\n", Output.TakeLast(30)));
                 }
                 Output.Add(line);
-                if (line == "---- end ----") break;
+                if (line == LearnAzure204.Device.Program.End) break;
                 if (line.StartsWith("error: ")) errors.Add(line);
                 if (line.StartsWith("---- ") && line.EndsWith(" ----")) screen.Clear();
                 screen.Add(line);

@@ -139,13 +139,12 @@ namespace LearnAzure204.Tests
         }
 
         /// <summary>
-        /// Signs in through the app's client, as the login page does; the token is set on Api.
+        /// Signs in through the app's client, as the login page does; the client keeps the token.
         /// </summary>
         public UserProfile SignIn(string email = "student@example.com", string password = "Azure204!")
         {
             var user = Api.Instance.Auth(email, password, DummyUIBridge.Instance).GetAwaiter().GetResult()?.data?.user;
-            Api.Instance.Token = user?.token ?? throw new InvalidOperationException("sign-in failed");
-            return user;
+            return user?.token != null ? user : throw new InvalidOperationException("sign-in failed");
         }
 
         /// <summary>
